@@ -291,7 +291,7 @@ public sealed class BowlingEngine
         if (_rollLooping)
         {
             // Rumble on both surfaces: lane floor AND the approach behind the foul line
-            if (World.Ball.Location is BallLocation.Lane or BallLocation.PreFoul or BallLocation.AtFoul)
+            if (World.Ball.Location is BallLocation.Lane or BallLocation.Approach)
                 Emit("roll-level", Math.Clamp(speed / 8f, 0.05f, 1f));
             else
             {

@@ -189,9 +189,9 @@ public partial class GamePlayController : Node
 	public bool TryLaunchBall(Vector2 screenPos)
 	{
 		Core.GameSession? game = Globals.ActiveGame;
-		// Launching is only allowed in PlayerVsPlayer mode. Any other mode or no active game
+		// Launching is only allowed in SinglePlayer mode. Any other mode or no active game
 		// ignores taps.
-		if (game == null || game.Mode != GameMode.PlayerVsPlayer)
+		if (game == null || game.Mode != GameMode.SinglePlayer)
 		{
 			return false;
 		}

@@ -22,7 +22,7 @@ public partial class MelrilixIntro : Control
         Logger.Debug("MelrilixIntro scene ready");
 
         if (VersionLabel != null)
-            VersionLabel.Text = Version.Full;
+            VersionLabel.Text = Core.Version.Full;
 
         // Background loading starts only when a next scene exists; a failed request clears the
         // path so _Process never polls it.

@@ -19,7 +19,7 @@ namespace Bowling.Scripts
 		public PinSetterCover? ActivePinSetterCover => _activePinSetterCover;
 
 		public override void _Ready(){
-			Debug("SterlingLanes scene ready");
+			Core.Logger.Debug("SterlingLanes scene ready");
 
 			if (!ActiveLanePath.IsEmpty){
 				var activeLane = GetNodeOrNull<Node3D>(ActiveLanePath);

@@ -25,6 +25,8 @@ public static class LaneSpec
     public const float PinSpacing     = 12f * Inch;              // center-to-center = circle sides
     public const float PinMassKg      = 3.5f * LbToKg;           // ≈ 1.5876 kg
 
+    public const int TenPinCount = 10;
+
     public const int MinBallLb = 6;
     public const int MaxBallLb = 16;
     public const int DefaultBallLb = 14;

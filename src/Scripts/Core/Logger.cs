@@ -119,7 +119,7 @@ public static class Logger
             lock (_fileLock)
             {
                 // The lock only serializes appends made within this process.
-                System.IO.File.AppendAllText(globalPath, fullMessage + Environment.NewLine);
+                System.IO.File.AppendAllText(globalPath, fullMessage + System.Environment.NewLine);
             }
         }
         catch (Exception ex)

@@ -53,8 +53,7 @@ public partial class MainMenu : Node
         // but the menu still shown.
         SceneManager.Instance?.ChangeScene(
             Globals.PendingSession.AlleyScenePath,
-            fade: true,
-            lockInput: true
+            fadeOut: true
         );
     }
 
@@ -65,13 +64,12 @@ public partial class MainMenu : Node
         // Tournament mode always adds a bot opponent here.
         Globals.PendingSession =
             GameSessionConfig.Tournament(
-                addBot: true
+                singlePlayer: false
             );
 
         SceneManager.Instance?.ChangeScene(
             Globals.PendingSession.AlleyScenePath,
-            fade: true,
-            lockInput: true
+            fadeOut: true
         );
     }
 

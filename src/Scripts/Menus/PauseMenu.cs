@@ -67,8 +67,7 @@ public partial class PauseMenu : CanvasLayer
 
         SceneManager.Instance?.ChangeScene(
             "res://scenes/menus/MainMenu.tscn",
-            fade: true,
-            lockInput: true
+            fadeOut: true
         );
     }
 }

@@ -21,7 +21,7 @@ public partial class BallBuilder : Node
     {
         Core.Logger.Debug("MainMenu: Tournament selected");
 
-        var config = Core.GameSessionConfig.Tournament(singleGame: true);
+        var config = Core.GameSessionConfig.Tournament(singlePlayer: true);
         // PendingSession is assigned before ChangeScene so the alley scene can read it when it
         // loads; swapping these steps would start the scene without this config.
         Globals.PendingSession = config;

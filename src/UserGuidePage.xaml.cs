@@ -1,0 +1,9 @@
+namespace Bowling;
+
+public partial class UserGuidePage : ContentPage
+{
+    public UserGuidePage()
+    {
+        InitializeComponent();
+    }
+}
