@@ -1,0 +1,256 @@
+// Plays the platform's part for the 2D lane app, which no MAUI platform runs here: it builds the app
+// from MauiProgram, opens its window, supplies the dispatcher and the clock, delivers touches and
+// clicks, paints the canvas into PNG files and dumps the current page, driven by the commands in
+// the README, one per line on standard input.
+using System.Globalization;
+using Bowling;
+using Microsoft.Maui.Dispatching;
+using SkiaSharp;
+using SkiaSharp.Views.Maui;
+using SkiaSharp.Views.Maui.Controls;
+
+var outDir = args.Length > 0 ? args[0] : ".";
+Directory.CreateDirectory(outDir);
+
+var dispatcher = new HostDispatcher();
+DispatcherProvider.SetCurrent(new HostDispatcherProvider(dispatcher));
+SynchronizationContext.SetSynchronizationContext(dispatcher.Context);
+
+var mauiApp = MauiProgram.CreateMauiApp();
+var app = (IApplication)mauiApp.Services.GetRequiredService<IApplication>();
+var window = (Window)app.CreateWindow(null);
+window.Handler = new HostWindowHandler(new MauiContext(mauiApp.Services));
+((IWindow)window).Created();
+((IWindow)window).Activated();
+var shell = (Shell)window.Page!;
+// A platform's shell renderer creates the first page from its template when it shows it.
+((IShellContentController)shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
+dispatcher.Pump();
+
+int width = 720, height = 1280;
+var inv = CultureInfo.InvariantCulture;
+
+string? line;
+while ((line = Console.ReadLine()) != null)
+{
+    var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+    if (parts.Length == 0) continue;
+    try
+    {
+        Console.WriteLine(Run(parts));
+    }
+    catch (Exception ex)
+    {
+        Console.WriteLine($"error {parts[0]}: {ex.Message}");
+    }
+    dispatcher.Pump();
+}
+
+string Run(string[] c)
+{
+    var page = CurrentPage();
+    switch (c[0])
+    {
+        case "size":
+            width = int.Parse(c[1], inv);
+            height = int.Parse(c[2], inv);
+            return $"size {width} {height}";
+        case "down":
+        case "move":
+        case "up":
+            var action = c[0] == "down" ? SKTouchAction.Pressed : c[0] == "move" ? SKTouchAction.Moved : SKTouchAction.Released;
+            var point = new SKPoint(float.Parse(c[1], inv), float.Parse(c[2], inv));
+            // The screen shows the latest frame before the finger lands on it.
+            Paint(page).Dispose();
+            ((ISKCanvasViewController)Find<SKCanvasView>(page).First()).OnTouch(new SKTouchEventArgs(action, point));
+            return $"{c[0]} {point.X} {point.Y}";
+        case "wait":
+            int frames = (int)Math.Round(double.Parse(c[1], inv) * 60);
+            for (int i = 0; i < frames; i++)
+                dispatcher.Advance(TimeSpan.FromSeconds(1.0 / 60));
+            return $"waited {frames} frames";
+        case "shot":
+            var path = Path.Combine(outDir, c[1] + ".png");
+            using (var surface = Paint(page))
+            {
+                using var image = surface.Snapshot();
+                using var data = image.Encode(SKEncodedImageFormat.Png, 100);
+                File.WriteAllBytes(path, data.ToArray());
+            }
+            return $"shot {path}";
+        case "click":
+            var text = string.Join(' ', c.Skip(1));
+            var item = page.ToolbarItems.FirstOrDefault(t => t.Text == text);
+            if (item != null)
+                ((IMenuItemController)item).Activate();
+            else if (text == "Back" && !Find<Button>(page).Any(b => b.Text == text))
+                Shell.Current.GoToAsync(".."); // the navigation bar's back button
+            else
+                Find<Button>(page).First(b => b.Text == text).SendClicked();
+            return $"clicked {text}";
+        case "set":
+            var control = page.FindByName(c[1]);
+            if (control is Stepper stepper) stepper.Value = double.Parse(c[2], inv);
+            else if (control is Switch toggle) toggle.IsToggled = c[2] == "on";
+            else throw new InvalidOperationException($"no stepper or switch named {c[1]}");
+            return $"set {c[1]} {c[2]}";
+        case "entry":
+            var entry = Find<Entry>(page).ElementAt(int.Parse(c[1], inv) - 1);
+            entry.Text = c.Length > 2 ? c[2] : "";
+            return $"entry {c[1]} {entry.Text}";
+        case "slider":
+            var slider = Find<Slider>(page).ElementAt(int.Parse(c[1], inv) - 1);
+            slider.Value = double.Parse(c[2], inv);
+            return $"slider {c[1]} {slider.Value.ToString(inv)}";
+        case "dump":
+            var lines = new List<string> { $"page {page.GetType().Name} \"{page.Title}\"" };
+            foreach (var e in Find<Element>(page))
+            {
+                string? d = e switch
+                {
+                    Label l => $"label {l.Text}",
+                    Entry en => $"entry {en.Text}",
+                    Slider s => $"slider {s.Value.ToString(inv)}",
+                    Switch sw => $"switch {(sw.IsToggled ? "on" : "off")}",
+                    Stepper st => $"stepper {st.Value.ToString(inv)}",
+                    _ => null,
+                };
+                if (d != null) lines.Add("  " + d);
+            }
+            return string.Join(Environment.NewLine, lines);
+        default:
+            return $"unknown command {c[0]}";
+    }
+}
+
+SKSurface Paint(Page page)
+{
+    var info = new SKImageInfo(width, height);
+    var surface = SKSurface.Create(info);
+    ((ISKCanvasViewController)Find<SKCanvasView>(page).First()).OnPaintSurface(new SKPaintSurfaceEventArgs(surface, info));
+    return surface;
+}
+
+Page CurrentPage() => Shell.Current.CurrentPage;
+
+static IEnumerable<T> Find<T>(Element root) where T : Element
+{
+    foreach (var child in ((IElementController)root).LogicalChildren)
+    {
+        if (child is T match) yield return match;
+        foreach (var inner in Find<T>(child)) yield return inner;
+    }
+}
+
+/// <summary>The app's one UI thread: queued work runs when the host pumps it, timers on the host clock.</summary>
+sealed class HostDispatcher : IDispatcher
+{
+    private readonly Queue<Action> _queue = new();
+    private readonly List<HostTimer> _timers = new();
+
+    public HostDispatcher() => Context = new HostSynchronizationContext(this);
+
+    public SynchronizationContext Context { get; }
+    public bool IsDispatchRequired => false;
+
+    public bool Dispatch(Action action)
+    {
+        lock (_queue) _queue.Enqueue(action);
+        return true;
+    }
+
+    public bool DispatchDelayed(TimeSpan delay, Action action)
+    {
+        var timer = new HostTimer { Interval = delay, IsRepeating = false };
+        timer.Tick += (_, _) => action();
+        _timers.Add(timer);
+        timer.Start();
+        return true;
+    }
+
+    public IDispatcherTimer CreateTimer()
+    {
+        var timer = new HostTimer();
+        _timers.Add(timer);
+        return timer;
+    }
+
+    /// <summary>Runs queued work until none is left, including work that it queues.</summary>
+    public void Pump()
+    {
+        while (true)
+        {
+            Action? next = null;
+            lock (_queue)
+                if (_queue.Count > 0) next = _queue.Dequeue();
+            if (next == null)
+            {
+                // Work that went to the thread pool comes back through the queue.
+                Thread.Sleep(1);
+                lock (_queue)
+                    if (_queue.Count == 0) return;
+                continue;
+            }
+            next();
+        }
+    }
+
+    public void Advance(TimeSpan step)
+    {
+        foreach (var timer in _timers.ToArray())
+            timer.Advance(step);
+        Pump();
+    }
+}
+
+sealed class HostSynchronizationContext(HostDispatcher dispatcher) : SynchronizationContext
+{
+    public override void Post(SendOrPostCallback d, object? state) => dispatcher.Dispatch(() => d(state));
+    public override void Send(SendOrPostCallback d, object? state) => d(state);
+}
+
+sealed class HostTimer : IDispatcherTimer
+{
+    private TimeSpan _elapsed;
+
+    public TimeSpan Interval { get; set; }
+    public bool IsRepeating { get; set; } = true;
+    public bool IsRunning { get; private set; }
+    public event EventHandler? Tick;
+
+    public void Start()
+    {
+        IsRunning = true;
+        _elapsed = TimeSpan.Zero;
+    }
+
+    public void Stop() => IsRunning = false;
+
+    public void Advance(TimeSpan step)
+    {
+        if (!IsRunning) return;
+        _elapsed += step;
+        if (_elapsed < Interval - TimeSpan.FromTicks(1)) return;
+        _elapsed = TimeSpan.Zero;
+        if (!IsRepeating) IsRunning = false;
+        Tick?.Invoke(this, EventArgs.Empty);
+    }
+}
+
+sealed class HostDispatcherProvider(IDispatcher dispatcher) : IDispatcherProvider
+{
+    public IDispatcher? GetForCurrentThread() => dispatcher;
+}
+
+/// <summary>The window's platform side: it holds only the app's services, from which pages are made.</summary>
+sealed class HostWindowHandler(IMauiContext context) : IElementHandler
+{
+    public IMauiContext? MauiContext => context;
+    public object? PlatformView => null;
+    public IElement? VirtualView { get; private set; }
+    public void SetMauiContext(IMauiContext mauiContext) { }
+    public void SetVirtualView(IElement view) => VirtualView = view;
+    public void UpdateValue(string property) { }
+    public void Invoke(string command, object? args = null) { }
+    public void DisconnectHandler() => VirtualView = null;
+}
