@@ -372,6 +372,8 @@ public partial class GamePlayController : Node
 				}
 				else
 				{
+					// A tenth-frame strike earns roll 2 on a fresh rack of 10.
+					game.StandingCountAfterRoll1 = 10;
 					game.CurrentRollInFrame = 2;
 					SetCurrentRoll(2);
 					_lanes?.ActivePinSetter?.RequestReset();

@@ -138,8 +138,9 @@ public class ScoreCard
                 f.Roll1 = Math.Clamp(pins, 0, 10);
                 break;
             case 2:
-                // The second roll is capped at the pins left standing, e.g. 7 then 5 records 3.
-                f.Roll2 = Math.Clamp(pins, 0, 10 - (f.Roll1 ?? 0));
+                // The second roll is capped at the pins left standing, e.g. 7 then 5 records 3;
+                // after a tenth-frame strike the rack is full again.
+                f.Roll2 = Math.Clamp(pins, 0, frame1Based == 10 && f.IsStrike ? 10 : 10 - (f.Roll1 ?? 0));
                 break;
             case 3:
                 // A third roll is ignored in any frame but the tenth.
