@@ -384,9 +384,9 @@ public sealed class BowlingEngine
 
         if (CurrentPlayer.IsComplete)
         {
-            // Whole game over
+            // Whole game over: straight to the winner text
             if (Players.All(p => p.IsComplete))
-                Celebration = CelebrationKind.GameOver;
+                BeginReturn();
         }
     }
 
@@ -530,9 +530,9 @@ public sealed class BowlingEngine
 
     private void AdvanceTurn()
     {
-        // The turn passes only when a frame finishes; if every other player is done, the index
-        // stays on the current player.
-        if (CurrentPlayer.IsComplete || CurrentPlayer.CurrentFrame.IsComplete)
+        // The turn passes only when a frame finishes (the current frame is then a fresh one); if
+        // every other player is done, the index stays on the current player.
+        if (CurrentPlayer.IsComplete || CurrentPlayer.CurrentFrame.Rolls.Count == 0)
         {
             int n = Players.Count;
             for (int step = 1; step <= n; step++)
