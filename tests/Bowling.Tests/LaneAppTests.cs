@@ -113,6 +113,20 @@ public sealed class LaneAppTests : IDisposable
     }
 
     [Fact]
+    public void StrikesInARowAreCelebratedByTheirStreakName()
+    {
+        string[] names = { "Strike", "Double", "Turkey" };
+        foreach (var name in names)
+        {
+            Deliver(laneX: 0.1f);
+            for (int i = 0; i < 150 && _engine.Phase != MatchPhase.Celebrating; i++) _host.Run("wait 0.1");
+            Assert.Equal($"Player 1  ·  {name}", _engine.Hint);
+            WaitForNextBall();
+        }
+        Assert.Equal(new int?[] { 30, null }, _engine.CurrentPlayer.CumulativeScores[..2]);
+    }
+
+    [Fact]
     public void ATapOnTheHudOpensTheScoreboardAndATapClosesIt()
     {
         _host.Run("down 360 60");
