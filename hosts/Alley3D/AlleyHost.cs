@@ -190,10 +190,15 @@ public sealed class AlleyHost
             sb.Append($"\npins popup {(popup.Visible ? popup.GetNode<Label>("Panel/Margin/Label").Text : "hidden")}");
         foreach (var reaction in FindAll<ShotReactionPlayer>(scene))
             sb.Append($"\nreaction {(reaction.Visible ? string.Join(",", reaction.GetChildren().OfType<Label>().Select(l => l.Text)) : "hidden")}");
-        var shown = FindAll<Label>(scene).Where(l => l.IsVisibleInTree() && l.GetParent()?.GetParent() is not ScoreboardControl
-            && l.GetParent()?.GetParent()?.GetParent() is not ScoreboardControl && l.GetParent() is not ShotReactionPlayer
-            && !FindAll<PinsKnockedDownPopup>(scene).Any(p => l.GetParent()?.GetParent()?.GetParent() == p));
-        foreach (var label in shown)
+        // The scoreboard, the popup and the reaction are listed above.
+        static bool Listed(Node n) => n is ScoreboardControl or PinsKnockedDownPopup or ShotReactionPlayer;
+        bool UnderListed(Node n)
+        {
+            for (var p = n.GetParent(); p != null; p = p.GetParent())
+                if (Listed(p)) return true;
+            return false;
+        }
+        foreach (var label in FindAll<Label>(scene).Where(l => l.IsVisibleInTree() && !UnderListed(l)))
             sb.Append($"\nlabel {label.Name}: {label.Text}");
         foreach (var button in FindAll<Button>(scene).Where(b => b.IsVisibleInTree()))
             sb.Append($"\nbutton {button.Name}: {button.Text}");

@@ -82,7 +82,6 @@ namespace Godot
             if (_readyDone || Tree == null) return;
             _readyDone = true;
             _Ready();
-            EmitSignal("ready");
         }
 
         private void PropagateExitTree()
@@ -302,7 +301,7 @@ namespace Godot
                 if (node.IsProcessing()) node._Process(delta);
             }
             foreach (var tween in Tweens.ToArray())
-                tween.Step(delta, Paused);
+                tween.Step(delta);
             Tweens.RemoveAll(t => !t.IsValid());
             Flush();
             foreach (var node in DeleteQueue.ToArray())

@@ -118,7 +118,7 @@ public sealed class Tween : GodotObject
     public bool IsValid() => !_killed && !_finished;
     public bool IsRunning() => IsValid();
 
-    internal void Step(double delta, bool treePaused)
+    internal void Step(double delta)
     {
         if (!IsValid()) return;
         if (_bound != null && (!IsInstanceValid(_bound) || !_bound.IsInsideTree()))
