@@ -79,9 +79,10 @@ public sealed class LaneAppTests : IDisposable
         Assert.Equal(MatchPhase.Rolling, _engine.Phase);
         WaitForNextBall();
         var roll = Assert.Single(_engine.CurrentPlayer.Frames[0].Rolls);
-        Assert.True(roll.Pins > 0);
+        Assert.Equal(7, roll.Pins);
         Assert.False(roll.Foul);
         Assert.Equal(10 - roll.Pins, _engine.World.StandingCount());
+        Assert.All(_engine.World.Pins[1..], p => Assert.True(p.Standing || p.Pos.Y >= LaneSpec.PitY));
         Assert.Equal(roll.Pins.ToString(), _engine.CurrentPlayer.Frames[0].BallMark(0));
     }
 

@@ -83,7 +83,7 @@ public sealed class PhysicsWorld
     }
 
     /// <summary>
-    /// Returns every pin to its spot; only the pins still upright stay standing.
+    /// Returns the pins still upright to their spots; the ones that fell are cleared into the pit.
     /// </summary>
     public void LeaveStandingPins()
     {
@@ -108,7 +108,7 @@ public sealed class PhysicsWorld
 
     private static void ResetPin(PinState pin, bool standing)
     {
-        pin.Pos = pin.Home;
+        pin.Pos = standing ? pin.Home : new Vec2(pin.Home.X, LaneSpec.PitY);
         pin.Vel = Vec2.Zero;
         pin.Standing = standing;
         pin.Fallen = !standing;
@@ -116,7 +116,7 @@ public sealed class PhysicsWorld
         pin.Lean = 0f;
         pin.LeanAngle = 0f;
         pin.Spin = 0f;
-        // Cleared pins are inactive, so they no longer collide or move.
+        // Cleared pins lie in the pit and are inactive, so they no longer collide or move.
         pin.Active = standing;
     }
 
@@ -329,7 +329,7 @@ public sealed class PhysicsWorld
             var pin = Pins[i];
             if (!pin.Active)
             {
-                // Reset (cleared) pins are inactive and not fallen, so they stay fixed.
+                // Inactive pins that have not fallen stay fixed.
                 if (!pin.Fallen) continue;
                 // Tipped but carom-quiet: just lie there on the floor.
                 pin.Vel *= MathF.Exp(-dt * 2.4f);
