@@ -111,6 +111,8 @@ public sealed class AlleyHost
     /// <summary>What the physics engine does between frames, reduced to what the game reads.</summary>
     private void Physics()
     {
+        // A paused tree stops physics.
+        if (Tree.Paused) return;
         var pinSetter = ActivePinSetter;
         var detector = pinSetter?.GetNodeOrNull<Area3D>("BallDetector");
         foreach (var ball in Tree.GetNodesInGroup("ball").OfType<RigidBody3D>())

@@ -406,11 +406,20 @@ public partial class GamePlayController : Node
 				FrameScore? f10 = player.ScoreCard.Frame(10);
 				if (f10?.IsStrike == true || f10?.IsSpare == true)
 				{
-					// Frame 10 after a strike or spare earns a third roll on a fresh rack. The
-					// cover is told roll 2 here even though the game's roll counter is 3.
+					// Frame 10 after a strike or spare earns a third roll: on a fresh rack after a
+					// spare or X X, else at the pins still standing. The cover is told roll 2 here
+					// even though the game's roll counter is 3.
 					game.CurrentRollInFrame = 3;
 					SetCurrentRoll(2);
-					_lanes?.ActivePinSetter?.RequestReset();
+					if (standingCount > 0)
+					{
+						game.StandingCountAfterRoll1 = standingCount;
+						_lanes?.ActivePinSetter?.RequestSetPinsOnly();
+					}
+					else
+					{
+						_lanes?.ActivePinSetter?.RequestReset();
+					}
 				}
 				else
 				{

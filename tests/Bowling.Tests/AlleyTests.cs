@@ -100,10 +100,11 @@ public sealed class AlleyTests : IDisposable
         for (int frame = 1; frame <= 9; frame++) Ball("all");
         Assert.Contains("reaction Tenth-frame strike!", Ball("all"));
         Assert.Contains("frame 10: [X|9| ]", Ball("1,2,3,4,5,6,7,8,9"));
-        var last = Ball("1,2,3,4,5");
+        Assert.Equal("pinsetter IdleState, standing 1", Line(Run("dump"), "pinsetter"));
+        var last = Ball("10");
         Assert.Contains("frame  9: [ |X| ] 269", last);
-        Assert.Contains("frame 10: [X|9|5] 293", last);
-        Assert.Equal(293, Globals.ActiveGame.CurrentPlayer.ScoreCard.TotalScore);
+        Assert.Contains("frame 10: [X|9|1] 289", last);
+        Assert.Equal(289, Globals.ActiveGame.CurrentPlayer.ScoreCard.TotalScore);
     }
 
     [Fact]
@@ -122,6 +123,7 @@ public sealed class AlleyTests : IDisposable
         for (int i = 0; i < 6; i++) Ball("1");
         Reaction("1,2,3,4,5,6,7");
         Assert.Equal("reaction Tenth-frame spare!", Reaction("8,9,10"));
+        Assert.Contains("pinsetter IdleState, standing 10", Run("dump"));
     }
 
     [Fact]
@@ -138,10 +140,14 @@ public sealed class AlleyTests : IDisposable
     public void ThePauseActionOpensAndClosesThePauseMenuAndExitGoesToTheMainMenu()
     {
         StartGame();
+        Run("tap 640 400");
+        var ball = _host.CurrentScene.GetNode<GamePlayController>("GamePlayController").ActiveBall;
         var paused = Run("key gameplay_pause", "dump");
         Assert.Contains("tree paused", paused);
         Assert.Contains("button ExitButton: Exit", paused);
+        var at = ball.GlobalPosition;
         Assert.Equal(Line(Run("dump"), "pinsetter"), Line(Run("wait 1", "dump"), "pinsetter"));
+        Assert.Equal(at, ball.GlobalPosition);
         var resumed = Run("key gameplay_pause", "dump");
         Assert.DoesNotContain("tree paused", resumed);
         Assert.DoesNotContain("button ExitButton", resumed);

@@ -61,7 +61,7 @@ public partial class MainMenu : Node
     {
         Logger.Debug("MainMenu: Tournament selected");
 
-        // Tournament mode always adds a bot opponent here.
+        // Tournament mode here is two players.
         Globals.PendingSession =
             GameSessionConfig.Tournament(
                 singlePlayer: false
