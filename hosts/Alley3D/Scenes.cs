@@ -78,7 +78,7 @@ public static class Scenes
     private static Node SceneManagerScene(string startupScene)
     {
         var manager = new SceneManager { Name = "SceneManager" };
-        var layer = Add(manager, "FadeLayer", new CanvasLayer { Layer = 100 });
+        var layer = Add(manager, "FadeLayer", new CanvasLayer());
         Add(layer, "FadeRect", new ColorRect { Color = new Color(0, 0, 0, 0), Size = new Vector2(1280, 720), MouseFilter = Control.MouseFilterEnum.Ignore });
         SetExport(manager, "_startupScene", Scene(startupScene));
         return manager;
@@ -87,7 +87,6 @@ public static class Scenes
     private static Node Intro()
     {
         var intro = new MelrilixIntro { Name = "MelrilixIntro", Size = new Vector2(1280, 720) };
-        Add(intro, "Logo", new Label { Text = "Melrilix" });
         intro.VersionLabel = Add(intro, "VersionLabel", new Label());
         intro.NextScene = Scene(MainMenuPath);
         return intro;
@@ -106,7 +105,6 @@ public static class Scenes
         Node box = Add(menu, "MenuLayer", new CanvasLayer());
         foreach (var name in new[] { "MenuRoot", "CenterContainer", "MenuPanel", "MarginContainer", "VBoxContainer" })
             box = Add(box, name, name == "VBoxContainer" ? new VBoxContainer() : name.EndsWith("Container") ? new Container() : new Control());
-        Add(box, "Title", new Label { Text = "Bowling" });
         foreach (var (name, text) in new[] { ("SingleGameButton", "Single Game"), ("TournamentButton", "Tournament"),
                      ("LeaderboardsButton", "Leaderboards"), ("BuildABallButton", "Build-A-Ball"), ("SettingsButton", "Settings"), ("ExitButton", "Exit") })
             Add(box, name, new Button { Text = text });

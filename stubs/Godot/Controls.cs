@@ -4,7 +4,6 @@ namespace Godot;
 public class CanvasLayer : Node
 {
     public bool Visible { get; set; } = true;
-    public int Layer { get; set; } = 1;
 }
 
 public class CanvasItem : Node
@@ -41,18 +40,10 @@ public class Control : CanvasItem
     }
 
     public MouseFilterEnum MouseFilter { get; set; } = MouseFilterEnum.Stop;
-    public Vector2 Position { get; set; }
     public Vector2 Size { get; set; }
 
-    public virtual void _GuiInput(InputEvent @event) { }
-
-    public Rect2 GetGlobalRect()
-    {
-        var position = Position;
-        for (var n = GetParent(); n is Control parent; n = n.GetParent())
-            position += parent.Position;
-        return new Rect2(position, Size);
-    }
+    /// <summary>Every control here sits at the viewport's top left corner.</summary>
+    public Rect2 GetGlobalRect() => new(Vector2.Zero, Size);
 }
 
 public class Label : Control

@@ -1,7 +1,7 @@
 // Stand-in for Godot's input events; the host builds them and pushes them into the viewport.
 namespace Godot;
 
-public enum MouseButton { None = 0, Left = 1, Right = 2, Middle = 3 }
+public enum MouseButton { Left = 1 }
 
 public class InputEvent : Resource
 {

@@ -1,7 +1,7 @@
 // Stand-in for GodotSharp's math types (Vector2, Vector3, Basis, Transform3D, Color, Rect2, Mathf).
 namespace Godot;
 
-public enum EulerOrder { Xyz, Xzy, Yxz, Yzx, Zxy, Zyx }
+public enum EulerOrder { Yxz = 2 }
 
 public struct Vector2
 {
@@ -21,9 +21,7 @@ public struct Vector2
     }
 
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.X + b.X, a.Y + b.Y);
-    public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.X - b.X, a.Y - b.Y);
     public static Vector2 operator *(Vector2 v, float s) => new(v.X * s, v.Y * s);
-    public override readonly string ToString() => $"({X:0.###}, {Y:0.###})";
 }
 
 public struct Vector3
@@ -55,7 +53,6 @@ public struct Vector3
     public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
     public static Vector3 operator -(Vector3 v) => new(-v.X, -v.Y, -v.Z);
     public static Vector3 operator *(Vector3 v, float s) => new(v.X * s, v.Y * s, v.Z * s);
-    public static Vector3 operator *(float s, Vector3 v) => v * s;
     public static Vector3 operator /(Vector3 v, float s) => new(v.X / s, v.Y / s, v.Z / s);
     public override readonly string ToString() => $"({X:0.###}, {Y:0.###}, {Z:0.###})";
 }
@@ -88,13 +85,9 @@ public struct Basis
     private static Basis RotY(float a) => new(new Vector3(MathF.Cos(a), 0, -MathF.Sin(a)), new Vector3(0, 1, 0), new Vector3(MathF.Sin(a), 0, MathF.Cos(a)));
     private static Basis RotZ(float a) => new(new Vector3(MathF.Cos(a), MathF.Sin(a), 0), new Vector3(-MathF.Sin(a), MathF.Cos(a), 0), new Vector3(0, 0, 1));
 
-    /// <summary>Rotation from Euler angles; YXZ means Y applied last: Ry · Rx · Rz.</summary>
-    public static Basis FromEuler(Vector3 euler, EulerOrder order = EulerOrder.Yxz) => order switch
-    {
-        EulerOrder.Xyz => RotX(euler.X) * RotY(euler.Y) * RotZ(euler.Z),
-        EulerOrder.Zyx => RotZ(euler.Z) * RotY(euler.Y) * RotX(euler.X),
-        _ => RotY(euler.Y) * RotX(euler.X) * RotZ(euler.Z),
-    };
+    /// <summary>Rotation from Euler angles in YXZ order, Y applied last: Ry · Rx · Rz.</summary>
+    public static Basis FromEuler(Vector3 euler, EulerOrder order = EulerOrder.Yxz) =>
+        RotY(euler.Y) * RotX(euler.X) * RotZ(euler.Z);
 
     /// <summary>Euler angles of a pure rotation in YXZ order (the only order the scripts ask for).</summary>
     public readonly Vector3 GetEuler(EulerOrder order = EulerOrder.Yxz)
@@ -136,7 +129,6 @@ public struct Transform3D
     }
 
     public static Transform3D operator *(Transform3D a, Transform3D b) => new(a.Basis * b.Basis, a.Basis * b.Origin + a.Origin);
-    public static Vector3 operator *(Transform3D a, Vector3 v) => a.Basis * v + a.Origin;
 }
 
 public struct Color
@@ -147,13 +139,11 @@ public struct Color
     public float A;
 
     public Color(float r, float g, float b, float a = 1f) { R = r; G = g; B = b; A = a; }
-    public override readonly string ToString() => $"({R:0.###}, {G:0.###}, {B:0.###}, {A:0.###})";
 }
 
 public static class Colors
 {
     public static Color White => new(1, 1, 1);
-    public static Color Black => new(0, 0, 0);
 }
 
 public struct Rect2

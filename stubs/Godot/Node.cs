@@ -7,7 +7,6 @@ namespace Godot
     public class Node : GodotObject
     {
         public enum ProcessModeEnum { Inherit, Pausable, WhenPaused, Always, Disabled }
-        public enum InternalMode { Disabled, Front, Back }
 
         private static readonly Dictionary<(Type, string), bool> OverrideCache = new();
         private readonly List<Node> _children = new();
@@ -20,22 +19,18 @@ namespace Godot
 
         public StringName Name { get; set; }
         public ProcessModeEnum ProcessMode { get; set; }
-        public string SceneFilePath { get; set; } = "";
         internal SceneTree Tree { get; private set; }
         internal bool QueuedForDeletion { get; private set; }
 
         public virtual void _EnterTree() { }
-        public virtual void _ExitTree() { }
         public virtual void _Ready() { }
         public virtual void _Process(double delta) { }
         public virtual void _Input(InputEvent @event) { }
 
         public Node GetParent() => _parent;
         public Collections.Array<Node> GetChildren(bool includeInternal = false) => new(_children);
-        public int GetChildCount(bool includeInternal = false) => _children.Count;
         public bool IsInsideTree() => Tree != null;
         public SceneTree GetTree() => Tree;
-        public bool IsQueuedForDeletion() => QueuedForDeletion;
 
         public Viewport GetViewport()
         {
@@ -44,7 +39,7 @@ namespace Godot
             return null;
         }
 
-        public void AddChild(Node node, bool forceReadableName = false, InternalMode @internal = InternalMode.Disabled)
+        public void AddChild(Node node, bool forceReadableName = false)
         {
             if (node._parent != null) throw new InvalidOperationException($"{node.Name} already has a parent");
             // Siblings need distinct names; a clash gets an engine-made one.
@@ -88,7 +83,6 @@ namespace Godot
         {
             foreach (var child in _children.ToArray())
                 child.PropagateExitTree();
-            _ExitTree();
             Tree = null;
         }
 
@@ -131,7 +125,6 @@ namespace Godot
         }
 
         public void AddToGroup(StringName group, bool persistent = false) => _groups.Add(group);
-        public void RemoveFromGroup(StringName group) => _groups.Remove(group);
         public bool IsInGroup(StringName group) => _groups.Contains(group);
 
         public void SetProcess(bool enable) => _processEnabled = enable;
@@ -210,7 +203,6 @@ namespace Godot
         private Vector2 _mousePosition;
 
         public void SetInputAsHandled() => _inputHandled = true;
-        public bool IsInputHandled() => _inputHandled;
         public Vector2 GetMousePosition() => _mousePosition;
         public Rect2 GetVisibleRect() => new(Vector2.Zero, new Vector2(1280, 720));
 
@@ -241,7 +233,6 @@ namespace Godot
                 if (node is not Control control || !control.IsVisibleInTree() || !control.CanProcess()) continue;
                 if (control.MouseFilter == Control.MouseFilterEnum.Ignore || !control.GetGlobalRect().HasPoint(point.Value)) continue;
                 control.EmitSignal(Control.SignalName.GuiInput, @event);
-                control._GuiInput(@event);
                 if (control.MouseFilter == Control.MouseFilterEnum.Stop || _inputHandled) return;
             }
         }

@@ -5,18 +5,11 @@ namespace Godot;
 public class Node3D : Node
 {
     public Transform3D Transform { get; set; } = Transform3D.Identity;
-    public bool Visible { get; set; } = true;
 
     public Vector3 Position
     {
         get => Transform.Origin;
         set => Transform = new Transform3D(Transform.Basis, value);
-    }
-
-    public Vector3 Rotation
-    {
-        get => Transform.Basis.GetEuler();
-        set => Transform = new Transform3D(Basis.FromEuler(value), Transform.Origin);
     }
 
     private Transform3D ParentGlobal()
@@ -126,16 +119,10 @@ public class RigidBody3D : PhysicsBody3D
 /// <summary>Holds no animations here, so HasAnimation is false and the scripts take their fallbacks.</summary>
 public class AnimationPlayer : Node
 {
-    private readonly HashSet<string> _animations = new();
-    private string _playing;
+    public bool HasAnimation(StringName name) => false;
+    public bool IsPlaying() => false;
 
-    public bool HasAnimation(StringName name) => _animations.Contains(name);
-    public bool IsPlaying() => _playing != null;
-
-    public void Play(StringName name = null, double customBlend = -1, float customSpeed = 1f, bool fromEnd = false)
-    {
-        if (name != null && _animations.Contains(name)) _playing = name;
-    }
+    public void Play(StringName name = null, double customBlend = -1, float customSpeed = 1f, bool fromEnd = false) { }
 }
 
 public class Timer : Node
@@ -153,14 +140,8 @@ public class Timer : Node
 
     public double WaitTime { get; set; } = 1.0;
     public bool OneShot { get; set; }
-    public bool Autostart { get; set; }
     public double TimeLeft { get; private set; }
     private bool _running;
-
-    public override void _Ready()
-    {
-        if (Autostart) Start();
-    }
 
     public void Start(double timeSec = -1)
     {
@@ -174,8 +155,6 @@ public class Timer : Node
         _running = false;
         TimeLeft = 0;
     }
-
-    public bool IsStopped() => !_running;
 
     internal override void EngineProcess(double delta)
     {

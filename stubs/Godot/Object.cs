@@ -5,27 +5,25 @@ using System.Runtime.CompilerServices;
 
 namespace Godot;
 
-public enum Error { Ok = 0, Failed = 1, FileNotFound = 7 }
+public enum Error { Ok = 0, FileNotFound = 7 }
 public enum PropertyHint { None = 0, Range = 1 }
 
 [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
-public sealed class ExportAttribute(PropertyHint hint = PropertyHint.None, string hintString = "") : Attribute
+public sealed class ExportAttribute : Attribute
 {
-    public PropertyHint Hint { get; } = hint;
-    public string HintString { get; } = hintString;
+    public ExportAttribute(PropertyHint hint = PropertyHint.None, string hintString = "") { }
 }
 
 [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
-public sealed class ExportGroupAttribute(string name, string prefix = "") : Attribute
+public sealed class ExportGroupAttribute : Attribute
 {
-    public string Name { get; } = name;
-    public string Prefix { get; } = prefix;
+    public ExportGroupAttribute(string name, string prefix = "") { }
 }
 
 [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
-public sealed class ExportCategoryAttribute(string name) : Attribute
+public sealed class ExportCategoryAttribute : Attribute
 {
-    public string Name { get; } = name;
+    public ExportCategoryAttribute(string name) { }
 }
 
 [AttributeUsage(AttributeTargets.Class)] public sealed class ToolAttribute : Attribute { }
@@ -38,7 +36,6 @@ public sealed class StringName : IEquatable<StringName>
 
     public StringName(string name) => _name = name ?? "";
 
-    public bool IsEmpty => _name.Length == 0;
     public static implicit operator StringName(string from) => new(from);
     public static implicit operator string(StringName from) => from?._name;
     public bool Equals(StringName other) => other is not null && other._name == _name;
@@ -68,14 +65,9 @@ public readonly struct Variant
 
     public object Obj { get; }
 
-    public static implicit operator Variant(bool v) => new(v);
     public static implicit operator Variant(int v) => new(v);
-    public static implicit operator Variant(float v) => new(v);
     public static implicit operator Variant(double v) => new(v);
-    public static implicit operator Variant(string v) => new(v);
-    public static implicit operator Variant(Vector2 v) => new(v);
     public static implicit operator Variant(Vector3 v) => new(v);
-    public static implicit operator Variant(Color v) => new(v);
     public static implicit operator Variant(GodotObject v) => new(v);
 
     /// <summary>The value as the given type, numbers converted between their kinds.</summary>
@@ -84,8 +76,6 @@ public readonly struct Variant
         if (Obj == null || type.IsInstanceOfType(Obj)) return Obj;
         return Convert.ChangeType(Obj, type);
     }
-
-    public override string ToString() => Obj?.ToString() ?? "<null>";
 }
 
 /// <summary>A method to call: a delegate, or a method of an object by name.</summary>

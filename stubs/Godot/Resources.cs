@@ -32,20 +32,15 @@ public class PackedScene : Resource
 
     public PackedScene(Func<Node> build) => _build = build;
 
-    public Node Instantiate()
-    {
-        var root = _build();
-        root.SceneFilePath = ResourcePath;
-        return root;
-    }
+    public Node Instantiate() => _build();
 
     public T Instantiate<T>() where T : class => (T)(object)Instantiate();
 }
 
 public static class ResourceLoader
 {
-    public enum CacheMode { Ignore, Reuse, Replace, IgnoreDeep, ReplaceDeep }
-    public enum ThreadLoadStatus { InvalidResource, InProgress, Failed, Loaded }
+    public enum CacheMode { Reuse = 1 }
+    public enum ThreadLoadStatus { InvalidResource = 0, Loaded = 3 }
 
     private static readonly Dictionary<string, Resource> Registered = new();
     private static readonly HashSet<string> Requested = new();
@@ -56,8 +51,6 @@ public static class ResourceLoader
         resource.ResourcePath = path;
         Registered[path] = resource;
     }
-
-    public static bool Exists(string path, string typeHint = "") => Registered.ContainsKey(path);
 
     public static T Load<T>(string path, string typeHint = null, CacheMode cacheMode = CacheMode.Reuse) where T : class
     {
@@ -141,7 +134,6 @@ public static partial class GD
 
     public static T Load<T>(string path) where T : class => ResourceLoader.Load<T>(path);
     public static uint Randi() => (uint)Rng.NextInt64(0, uint.MaxValue + 1L);
-    public static void Print(params object[] what) => Console.WriteLine(string.Concat(what));
 
     /// <summary>Prints with the BBCode tags taken out (a terminal shows no colors here).</summary>
     public static void PrintRich(params object[] what) =>

@@ -73,7 +73,7 @@ public sealed class PropertyTweener : Tweener
 
 public sealed class Tween : GodotObject
 {
-    public enum TransitionType { Linear, Sine, Quint, Quart, Quad, Expo, Elastic, Cubic, Circ, Bounce, Back, Spring }
+    public enum TransitionType { Linear, Sine, Quint, Quart, Quad, Expo, Cubic = 7, Circ, Back = 10 }
     public enum EaseType { In, Out, InOut, OutIn }
 
     public new class SignalName : GodotObject.SignalName
@@ -84,7 +84,6 @@ public sealed class Tween : GodotObject
     private readonly Node _bound;
     private readonly List<List<Tweener>> _steps = new();
     private bool _parallel;
-    private bool _nextParallel;
     private bool _chainNext;
     private int _current;
     private double _stepTime;
@@ -94,7 +93,6 @@ public sealed class Tween : GodotObject
     internal Tween(Node bound) => _bound = bound;
 
     public Tween SetParallel(bool parallel = true) { _parallel = parallel; return this; }
-    public Tween Parallel() { _nextParallel = true; return this; }
     public Tween Chain() { _chainNext = true; return this; }
 
     public PropertyTweener TweenProperty(GodotObject @object, NodePath property, Variant finalVal, double duration) =>
@@ -106,10 +104,9 @@ public sealed class Tween : GodotObject
 
     private T Append<T>(T tweener) where T : Tweener
     {
-        bool together = !_chainNext && (_parallel || _nextParallel) && _steps.Count > 0;
+        bool together = !_chainNext && _parallel && _steps.Count > 0;
         if (together) _steps[^1].Add(tweener);
         else _steps.Add(new List<Tweener> { tweener });
-        _nextParallel = false;
         _chainNext = false;
         return tweener;
     }

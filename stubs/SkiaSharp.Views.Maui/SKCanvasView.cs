@@ -22,7 +22,6 @@ namespace SkiaSharp.Views.Maui
         Pressed,
         Moved,
         Released,
-        Cancelled,
     }
 
     public class SKTouchEventArgs : EventArgs
@@ -45,8 +44,6 @@ namespace SkiaSharp.Views.Maui.Controls
     /// <summary>What a platform calls to paint the view and to pass on touches.</summary>
     public interface ISKCanvasViewController
     {
-        /// <summary>Raised when the view asks to be painted again.</summary>
-        event EventHandler? SurfaceInvalidated;
         void OnPaintSurface(SKPaintSurfaceEventArgs e);
         void OnTouch(SKTouchEventArgs e);
     }
@@ -55,17 +52,11 @@ namespace SkiaSharp.Views.Maui.Controls
     {
         public event EventHandler<SKPaintSurfaceEventArgs>? PaintSurface;
         public event EventHandler<SKTouchEventArgs>? Touch;
-        private event EventHandler? SurfaceInvalidated;
 
         public bool EnableTouchEvents { get; set; }
 
-        public void InvalidateSurface() => SurfaceInvalidated?.Invoke(this, EventArgs.Empty);
-
-        event EventHandler? ISKCanvasViewController.SurfaceInvalidated
-        {
-            add => SurfaceInvalidated += value;
-            remove => SurfaceInvalidated -= value;
-        }
+        /// <summary>The platform paints the view when it is shown; nothing is queued here.</summary>
+        public void InvalidateSurface() { }
 
         void ISKCanvasViewController.OnPaintSurface(SKPaintSurfaceEventArgs e) => PaintSurface?.Invoke(this, e);
 

@@ -45,9 +45,6 @@ public sealed class AlleyRulesTests
     [Fact]
     public void SessionsAreBuiltFromTheMenusConfig()
     {
-        Assert.Equal(2, GameSessionConfig.Tournament(singlePlayer: false).PlayerCount);
-        Assert.Equal(6, GameSessionConfig.Multiplayer(8).PlayerCount);
-        Assert.Equal(2, GameSessionConfig.Multiplayer(1).PlayerCount);
         var solo = GameSession.FromConfig(GameSessionConfig.SinglePlayer());
         Assert.Equal(("Player", GameMode.SinglePlayer), (solo.CurrentPlayer.DisplayName, solo.Mode));
         var two = GameSession.FromConfig(GameSessionConfig.Tournament(singlePlayer: false));

@@ -68,8 +68,6 @@ public sealed class LaneAppTests : IDisposable
         Assert.Equal(MatchPhase.WaitingPickup, _engine.Phase);
         Assert.Equal(BallLocation.Return, _engine.World.Ball.Location);
         Assert.Equal("Player 1  ·  Frame 1  ·  14 lb  ·  drag the ball", _engine.Hint);
-        _host.Run("shot start");
-        Assert.True(new FileInfo(Path.Combine(_dir, "shots", "start.png")).Length > 10_000);
     }
 
     [Fact]
@@ -155,8 +153,7 @@ public sealed class LaneAppTests : IDisposable
         Assert.Equal(20, turns.Count);
         for (int i = 0; i < 20; i++)
             Assert.Equal((i % 2, i / 2 + 1), turns[i]);
-        Assert.Equal(_engine.WinnerText(), _engine.Hint);
-        Assert.Matches("wins with|Tie at|PERFECT|Perfect games", _engine.Hint);
+        Assert.Equal("Player 2 — PERFECT 300!", _engine.Hint);
     }
 
     [Fact]

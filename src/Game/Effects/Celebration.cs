@@ -47,7 +47,6 @@ public static class CelebrationNames
     public static CelebrationKind FromStrikeStreak(int streak) => streak switch
     {
         < 1 => CelebrationKind.None,
-        >= 12 => CelebrationKind.Perfect,
         _ => CelebrationKind.Strike + (streak - 1),
     };
 }

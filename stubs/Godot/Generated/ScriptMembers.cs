@@ -36,18 +36,6 @@ namespace Bowling.Scripts.Camera
             public static readonly StringName TransitionStarted = "TransitionStarted";
             public static readonly StringName TransitionCompleted = "TransitionCompleted";
         }
-
-        public event TransitionStartedEventHandler TransitionStarted
-        {
-            add => AddSignalHandler(SignalName.TransitionStarted, value);
-            remove => RemoveSignalHandler(SignalName.TransitionStarted, value);
-        }
-
-        public event TransitionCompletedEventHandler TransitionCompleted
-        {
-            add => AddSignalHandler(SignalName.TransitionCompleted, value);
-            remove => RemoveSignalHandler(SignalName.TransitionCompleted, value);
-        }
     }
 }
 
