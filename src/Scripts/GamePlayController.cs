@@ -410,14 +410,14 @@ public partial class GamePlayController : Node
 					// spare or X X, else at the pins still standing. The cover is told roll 2 here
 					// even though the game's roll counter is 3.
 					game.CurrentRollInFrame = 3;
-					SetCurrentRoll(2);
 					if (standingCount > 0)
 					{
 						game.StandingCountAfterRoll1 = standingCount;
-						_lanes?.ActivePinSetter?.RequestSetPinsOnly();
+						NotifySecondRoll();
 					}
 					else
 					{
+						SetCurrentRoll(2);
 						_lanes?.ActivePinSetter?.RequestReset();
 					}
 				}
