@@ -41,6 +41,14 @@ public sealed class AlleyHost
         Tree.Flush();
     }
 
+    /// <summary>src/Scripts, the Godot project, of the checkout that holds the given folder; null if none does.</summary>
+    public static string ProjectDirAbove(string dir)
+    {
+        while (dir != null && !File.Exists(Path.Combine(dir, "src", "Scripts", "project.godot")))
+            dir = Path.GetDirectoryName(dir);
+        return dir == null ? null : Path.Combine(dir, "src", "Scripts");
+    }
+
     /// <summary>The [autoload] entries of project.godot, in order.</summary>
     private static IEnumerable<(string Name, string Path)> Autoloads(string projectFile)
     {
@@ -126,7 +134,7 @@ public sealed class AlleyHost
         }
         if (pinSetter == null) return;
 
-        var pins = pinSetter.GetNodeOrNull("Pins")?.GetChildren().OfType<RigidBody3D>().ToList() ?? new List<RigidBody3D>();
+        var pins = PinsOf(pinSetter);
         foreach (var pin in pins.Where(p => !p.Freeze))
         {
             // Released pins drop onto the deck.
@@ -162,13 +170,15 @@ public sealed class AlleyHost
         return $"roll toppled [{string.Join(",", toppled)}]";
     }
 
+    private static List<RigidBody3D> PinsOf(PinSetter pinSetter) =>
+        pinSetter.GetNodeOrNull("Pins")?.GetChildren().OfType<RigidBody3D>().ToList() ?? new List<RigidBody3D>();
+
     /// <summary>The pin on the deck nearest to spot number n.</summary>
     private static RigidBody3D PinAt(PinSetter pinSetter, int number)
     {
         var spot = pinSetter.GetNode<Node3D>($"PinSpawn{number}").GlobalPosition;
         float Distance(Node3D pin) => new Vector2(pin.GlobalPosition.X - spot.X, pin.GlobalPosition.Z - spot.Z).Length();
-        return pinSetter.GetNode("Pins").GetChildren().OfType<RigidBody3D>()
-            .Where(p => Distance(p) < 0.1f).OrderBy(Distance).FirstOrDefault();
+        return PinsOf(pinSetter).Where(p => Distance(p) < 0.1f).OrderBy(Distance).FirstOrDefault();
     }
 
     private string Dump()
@@ -178,7 +188,7 @@ public sealed class AlleyHost
         if (scene == null) return sb.ToString();
         var pinSetter = ActivePinSetter;
         if (pinSetter != null)
-            sb.Append($"\npinsetter {PinSetterState(pinSetter)}, standing {pinSetter.GetNode("Pins").GetChildren().OfType<RigidBody3D>().Count(pinSetter.IsPinStanding)}");
+            sb.Append($"\npinsetter {PinSetterState(pinSetter)}, standing {PinsOf(pinSetter).Count(pinSetter.IsPinStanding)}");
         var game = Globals.ActiveGame;
         if (game != null && pinSetter != null)
             sb.Append($"\ngame {game.Mode}, {game.Players.Count} player(s), frame {game.CurrentFrame}, roll {game.CurrentRollInFrame}");

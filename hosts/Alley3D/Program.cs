@@ -9,10 +9,8 @@ string startup = Scenes.IntroPath;
 for (int i = 0; i < args.Length - 1; i++)
     if (args[i] == "--scene") startup = args[i + 1];
 
-string dir = AppContext.BaseDirectory;
-while (dir != null && !File.Exists(Path.Combine(dir, "src", "Scripts", "project.godot")))
-    dir = Path.GetDirectoryName(dir);
-if (dir == null)
+string projectDir = AlleyHost.ProjectDirAbove(AppContext.BaseDirectory);
+if (projectDir == null)
 {
     Console.Error.WriteLine("src/Scripts/project.godot not found above " + AppContext.BaseDirectory);
     return 1;
@@ -21,7 +19,7 @@ string dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME") is { Lengt
     ? xdg
     : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share");
 
-var host = new AlleyHost(Path.Combine(dir, "src", "Scripts"), Path.Combine(dataHome, "godot", "app_userdata", "Bowling Alley"), startup);
+var host = new AlleyHost(projectDir, Path.Combine(dataHome, "godot", "app_userdata", "Bowling Alley"), startup);
 string line;
 while ((line = Console.ReadLine()) != null)
 {

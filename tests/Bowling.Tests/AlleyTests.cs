@@ -19,12 +19,7 @@ public sealed class AlleyTests : IDisposable
 
     public void Dispose() => Directory.Delete(_userDir, true);
 
-    private static string ProjectDir()
-    {
-        var dir = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(dir, "src", "Scripts", "project.godot"))) dir = Path.GetDirectoryName(dir);
-        return Path.Combine(dir, "src", "Scripts");
-    }
+    private static string ProjectDir() => AlleyHost.ProjectDirAbove(AppContext.BaseDirectory);
 
     /// <summary>Runs the commands and returns what the last one printed.</summary>
     private string Run(params string[] commands) => commands.Select(c => _host.Run(c)).ToList()[^1];
