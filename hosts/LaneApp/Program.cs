@@ -80,7 +80,7 @@ public sealed class LaneHost
                 var point = new SKPoint(float.Parse(c[1], _inv), float.Parse(c[2], _inv));
                 // The screen shows the latest frame before the finger lands on it.
                 Paint(page).Dispose();
-                ((ISKCanvasViewController)Find<SKCanvasView>(page).First()).OnTouch(new SKTouchEventArgs(action, point));
+                Canvas(page).OnTouch(new SKTouchEventArgs(action, point));
                 return $"{c[0]} {point.X} {point.Y}";
             case "wait":
                 int frames = (int)Math.Round(double.Parse(c[1], _inv) * 60);
@@ -145,10 +145,11 @@ public sealed class LaneHost
     {
         var info = new SKImageInfo(_width, _height);
         var surface = SKSurface.Create(info);
-        ((ISKCanvasViewController)Find<SKCanvasView>(page).First()).OnPaintSurface(new SKPaintSurfaceEventArgs(surface, info));
+        Canvas(page).OnPaintSurface(new SKPaintSurfaceEventArgs(surface, info));
         return surface;
     }
 
+    private static ISKCanvasViewController Canvas(Page page) => Find<SKCanvasView>(page).First();
 
     private static IEnumerable<T> Find<T>(Element root) where T : Element
     {
@@ -198,26 +199,35 @@ sealed class HostDispatcher : IDispatcher
     {
         while (true)
         {
-            Action? next = null;
+            Drain();
+            // Work that went to the thread pool comes back through the queue.
+            Thread.Sleep(1);
             lock (_queue)
-                if (_queue.Count > 0) next = _queue.Dequeue();
-            if (next == null)
+                if (_queue.Count == 0) return;
+        }
+    }
+
+    /// <summary>Runs what is queued now, and what that queues, without waiting for the thread pool.</summary>
+    private void Drain()
+    {
+        while (true)
+        {
+            Action next;
+            lock (_queue)
             {
-                // Work that went to the thread pool comes back through the queue.
-                Thread.Sleep(1);
-                lock (_queue)
-                    if (_queue.Count == 0) return;
-                continue;
+                if (_queue.Count == 0) return;
+                next = _queue.Dequeue();
             }
             next();
         }
     }
 
+    /// <summary>One frame on the host clock; each command ends with a Pump, which also waits for the thread pool.</summary>
     public void Advance(TimeSpan step)
     {
         foreach (var timer in _timers.ToArray())
             timer.Advance(step);
-        Pump();
+        Drain();
     }
 }
 
