@@ -111,14 +111,15 @@ public static class Scenes
         return menu;
     }
 
-    private static T Mesh<T>(Node parent, string path, T body, Material material, Action<T, Material> apply) where T : Node
+    /// <summary>Adds a body with its mesh at path under it, and gives it its surface material as the scene file does.</summary>
+    private static void Mesh(Node parent, string path, Node body, Material material)
     {
+        var parts = path.Split('/');
         Node at = body;
-        foreach (var part in path.Split('/'))
-            at = Add(at, part, part == path.Split('/')[^1] ? new MeshInstance3D() : new Node3D());
+        foreach (var part in parts)
+            at = Add(at, part, part == parts[^1] ? new MeshInstance3D() : new Node3D());
         Add(parent, body.Name, body);
-        apply(body, material);
-        return body;
+        body.SetIndexed("surface_material", material);
     }
 
     private static Node Lanes()
@@ -133,15 +134,15 @@ public static class Scenes
             for (int side = 1; side <= 2; side++)
             {
                 var lane = Add(lanePair, $"BowlingLane{side}", new Node3D(), new Vector3(side == 1 ? -2.1f : 0, 0, 0));
-                Mesh(lane, "MeshInstance3D", new LaneTop { Name = "LaneTop" }, wood, (n, m) => n.SurfaceMaterial = m);
-                Mesh(lane, "MeshInstance3D", new Approach { Name = "Approach" }, wood, (n, m) => n.SurfaceMaterial = m);
-                Mesh(lane, "MeshInstance3D", new PinDeckTop { Name = "PinDeckTop" }, wood, (n, m) => n.SurfaceMaterial = m);
-                Mesh(lane, "Gutter/Cube", new Gutter { Name = "Gutter" }, metal, (n, m) => n.SurfaceMaterial = m);
-                Mesh(lane, "GutterShort/Cube", new GutterShort { Name = "GutterShort" }, metal, (n, m) => n.SurfaceMaterial = m);
-                Mesh(lane, "ThinLaneSeparator/Cube", new ThinLaneSeparator { Name = "ThinLaneSeparator" }, metal, (n, m) => n.SurfaceMaterial = m);
+                Mesh(lane, "MeshInstance3D", new LaneTop { Name = "LaneTop" }, wood);
+                Mesh(lane, "MeshInstance3D", new Approach { Name = "Approach" }, wood);
+                Mesh(lane, "MeshInstance3D", new PinDeckTop { Name = "PinDeckTop" }, wood);
+                Mesh(lane, "Gutter/Cube", new Gutter { Name = "Gutter" }, metal);
+                Mesh(lane, "GutterShort/Cube", new GutterShort { Name = "GutterShort" }, metal);
+                Mesh(lane, "ThinLaneSeparator/Cube", new ThinLaneSeparator { Name = "ThinLaneSeparator" }, metal);
                 if (pair == 4 && side == 2) PinSetterFor(lane);
             }
-            Mesh(lanePair, "WideLaneSeparator/Cube", new WideLaneSeparator { Name = "WideLaneSeparator" }, metal, (n, m) => n.SurfaceMaterial = m);
+            Mesh(lanePair, "WideLaneSeparator/Cube", new WideLaneSeparator { Name = "WideLaneSeparator" }, metal);
             var ballReturn = Add(lanePair, "BallReturn", new BallReturn());
             var returnParts = Add(ballReturn, "BallReturn", new Node3D());
             foreach (var part in new[] { "Case", "Rails", "Stand", "Ring" })
@@ -182,7 +183,7 @@ public static class Scenes
         var rack = Add(pinSetter, "PinSetterRack", new PinSetterRack(), new Vector3(0, 0.6f, 0));
         Add(Add(rack, "PinSetterRack", new Node3D()), "Rack", new MeshInstance3D());
         rack.SurfaceMaterial = new StandardMaterial3D();
-        Mesh(pinSetter, "PinSweeper/Paddle", new PinSweeper { Name = "PinSweeper" }, new StandardMaterial3D(), (n, m) => n.SurfaceMaterial = m);
+        Mesh(pinSetter, "PinSweeper/Paddle", new PinSweeper { Name = "PinSweeper" }, new StandardMaterial3D());
         for (int i = 1; i <= 10; i++)
             Add(pinSetter, $"PinSpawn{i}", new Marker3D(), PinSpots[i - 1]);
     }
