@@ -91,6 +91,13 @@ public sealed class BowlingEngine
         // Pickup only registers within 2.4 ball radii of the ball centre, so a touch slightly off
         // the ball still grabs it.
         if (Vec2.Distance(world, b.Pos) > b.Radius * 2.4f) return;
+        if (Phase == MatchPhase.Returning)
+        {
+            // Caught on its way back: the return still finishes (turn, rack), the ball stays in hand.
+            var caught = b.Pos;
+            FinishReturn();
+            b.Pos = caught;
+        }
 
         Phase = MatchPhase.Dragging;
         // Keeps the grab offset so the ball does not jump under the finger when the drag starts.

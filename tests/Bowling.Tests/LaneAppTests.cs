@@ -85,6 +85,17 @@ public sealed class LaneAppTests : IDisposable
     }
 
     [Fact]
+    public void ABallCaughtOnItsWayBackStillClearsTheDeckForTheNextBall()
+    {
+        Deliver();
+        for (int i = 0; i < 200 && _engine.Phase != MatchPhase.Returning; i++) _host.Run("wait 0.05");
+        _host.Run("wait 1");
+        Touch("down", _engine.World.Ball.Pos.X, _engine.World.Ball.Pos.Y);
+        Assert.Equal(MatchPhase.Dragging, _engine.Phase);
+        Assert.All(_engine.World.Pins[1..], p => Assert.True(p.Standing || p.Pos.Y >= LaneSpec.PitY));
+    }
+
+    [Fact]
     public void ReleasePastTheFoulLineScoresAFoul()
     {
         Deliver(releaseY: 0.3f);

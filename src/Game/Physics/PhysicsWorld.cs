@@ -357,6 +357,8 @@ public sealed class PhysicsWorld
                 pin.Pos += pin.Vel * dt;
                 pin.FallT = MathF.Min(1f, pin.FallT + dt * 3.2f);
                 pin.Spin += dt * 8f;
+                // Down and carom-quiet (as slow as settling asks), the pin lies as inactive deadwood.
+                if (pin.FallT >= 1f && pin.Vel.Length < 0.25f) pin.Active = false;
             }
 
             // Pins are kept 2 cm inside the outer gutter edge and bounce back at 35% of their

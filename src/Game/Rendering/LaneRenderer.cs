@@ -60,13 +60,11 @@ public sealed class LaneRenderer : IDisposable
     private void DrawAlleyBackdrop(SKCanvas canvas, float time)
     {
         float w = Camera.Width, h = Camera.Height;
-        using var bgPaint = new SKPaint
-        {
-            Shader = SKShader.CreateLinearGradient(
-                new SKPoint(0, 0), new SKPoint(0, h),
-                new[] { new SKColor(26, 12, 20), new SKColor(42, 18, 28), new SKColor(20, 10, 16) },
-                new[] { 0f, 0.45f, 1f }, SKShaderTileMode.Clamp),
-        };
+        using var bgShader = SKShader.CreateLinearGradient(
+            new SKPoint(0, 0), new SKPoint(0, h),
+            new[] { new SKColor(26, 12, 20), new SKColor(42, 18, 28), new SKColor(20, 10, 16) },
+            new[] { 0f, 0.45f, 1f }, SKShaderTileMode.Clamp);
+        using var bgPaint = new SKPaint { Shader = bgShader };
         canvas.DrawRect(0, 0, w, h, bgPaint);
 
         // Side panels each side of the lane
@@ -79,10 +77,11 @@ public sealed class LaneRenderer : IDisposable
         {
             float cx = w * (0.18f + i * 0.18f);
             float pulse = 0.45f + 0.12f * MathF.Sin(time * 1.4f + i);
+            using var blur = SKMaskFilter.CreateBlur(SKBlurStyle.Normal, 28f);
             using var glow = new SKPaint
             {
                 Color = new SKColor(255, 232, 192, (byte)(40 * pulse)),
-                MaskFilter = SKMaskFilter.CreateBlur(SKBlurStyle.Normal, 28f),
+                MaskFilter = blur,
             };
             canvas.DrawCircle(cx, Camera.LaneTop + 8f, 36f, glow);
         }
@@ -200,13 +199,11 @@ public sealed class LaneRenderer : IDisposable
         // Subtle oil sheen along the front of the lane
         var a = Camera.WorldToScreen(-LaneSpec.LaneHalf, 0.3f);
         var b = Camera.WorldToScreen(LaneSpec.LaneHalf, 12.192f);
-        using var sheen = new SKPaint
-        {
-            Shader = SKShader.CreateLinearGradient(
-                new SKPoint(a.X, a.Y), new SKPoint(b.X, b.Y),
-                new SKColor[] { new(255, 244, 208, 28), new(255, 244, 208, 0) },
-                null, SKShaderTileMode.Clamp),
-        };
+        using var sheenShader = SKShader.CreateLinearGradient(
+            new SKPoint(a.X, a.Y), new SKPoint(b.X, b.Y),
+            new SKColor[] { new(255, 244, 208, 28), new(255, 244, 208, 0) },
+            null, SKShaderTileMode.Clamp);
+        using var sheen = new SKPaint { Shader = sheenShader };
         canvas.DrawRect(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Abs(b.X - a.X), Math.Abs(b.Y - a.Y), sheen);
     }
 
@@ -274,7 +271,7 @@ public sealed class LaneRenderer : IDisposable
     /// Paints far-to-near (painter's order) by sorting pins on descending world Y, so nearer pins
     /// cover farther ones. The ball is slotted in just before the first pin whose Y is at or below
     /// the ball's Y, which puts it in front of every pin farther down the lane and behind every
-    /// nearer one. The first pin in the list is skipped, and only pins still standing, still
+    /// nearer one. Slot 0 of the list, which holds no pin, is skipped, and only pins still standing, still
     /// falling (FallT below 1), still moving (speed of at least 0.05) or not yet within 0.05 of the
     /// pit are drawn. Pins that have settled in the pit drop out of the list.
     /// </summary>
@@ -583,7 +580,8 @@ public sealed class LaneRenderer : IDisposable
         };
 
         // glow
-        using var glow = new SKPaint { Color = new SKColor(color.Red, color.Green, color.Blue, 50), IsAntialias = true, MaskFilter = SKMaskFilter.CreateBlur(SKBlurStyle.Normal, 12f) };
+        using var blur = SKMaskFilter.CreateBlur(SKBlurStyle.Normal, 12f);
+        using var glow = new SKPaint { Color = new SKColor(color.Red, color.Green, color.Blue, 50), IsAntialias = true, MaskFilter = blur };
         _fontBold.Size = size;
         // The blurred, semi-transparent copy of the title is drawn first so the crisp label sits
         // on top of its glow.
