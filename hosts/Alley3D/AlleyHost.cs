@@ -38,6 +38,7 @@ public sealed class AlleyHost
             node.Name = name;
             Tree.Root.AddChild(node);
         }
+        Tree.Initialize();
         Tree.Flush();
     }
 

@@ -34,9 +34,9 @@ public partial class MelrilixIntro : Control
                 _backgroundLoadPath = null;
         }
 
-        // With no background path, pre-instantiation is queued at once; otherwise _Process queues
-        // it after the background load finishes.
-        if (PreloadNextScene && NextScene != null && string.IsNullOrEmpty(BackgroundPreloadPath))
+        // With no background path, or a failed request, pre-instantiation is queued at once;
+        // otherwise _Process queues it after the background load finishes.
+        if (PreloadNextScene && NextScene != null && string.IsNullOrEmpty(_backgroundLoadPath))
         {
             CallDeferred(MethodName.PreInstantiateNextScene);
         }
@@ -58,11 +58,13 @@ public partial class MelrilixIntro : Control
             return;
 
         var status = ResourceLoader.LoadThreadedGetStatus(_backgroundLoadPath);
-        if (status == ResourceLoader.ThreadLoadStatus.Loaded)
+        // A load that ends in failure stops the polling too, and the next scene is still pre-built.
+        if (status != ResourceLoader.ThreadLoadStatus.InProgress)
         {
             // The result is discarded; with CacheMode.Reuse the fetch only completes the threaded
             // load so the alley resource stays cached.
-            ResourceLoader.LoadThreadedGet(_backgroundLoadPath);
+            if (status == ResourceLoader.ThreadLoadStatus.Loaded)
+                ResourceLoader.LoadThreadedGet(_backgroundLoadPath);
             _backgroundLoadPath = null;
 
             if (PreloadNextScene && NextScene != null)

@@ -13,6 +13,7 @@ namespace Godot
         private readonly HashSet<string> _groups = new();
         private Node _parent;
         private bool _readyDone;
+        private int _blocked;
         private bool _processEnabled = true;
 
         public Node() => Name = GetType().Name;
@@ -42,6 +43,12 @@ namespace Godot
         public void AddChild(Node node, bool forceReadableName = false)
         {
             if (node._parent != null) throw new InvalidOperationException($"{node.Name} already has a parent");
+            // As in the engine, a node that is readying its children takes no new child.
+            if (_blocked > 0)
+            {
+                GD.PushError($"{Name} is busy setting up its children: {node.Name} was not added");
+                return;
+            }
             // Siblings need distinct names; a clash gets an engine-made one.
             if (_children.Any(c => c.Name == node.Name))
                 node.Name = $"@{node.Name}@{SceneTree.NextId++}";
@@ -72,8 +79,10 @@ namespace Godot
 
         private void PropagateReady()
         {
+            _blocked++;
             foreach (var child in _children.ToArray())
                 child.PropagateReady();
+            _blocked--;
             if (_readyDone || Tree == null) return;
             _readyDone = true;
             _Ready();
@@ -264,8 +273,10 @@ namespace Godot
             Time.Reset();
             SynchronizationContext.SetSynchronizationContext(Context);
             Root = new Window { Name = "root" };
-            Root.EnterAsRoot(this);
         }
+
+        /// <summary>Enters the root, with the autoloads added under it, into the tree, as the engine does once they are added.</summary>
+        public void Initialize() => Root.EnterAsRoot(this);
 
         public Window Root { get; }
         public bool Paused { get; set; }

@@ -106,6 +106,12 @@ public readonly struct Callable
 
     public Variant Call(params Variant[] args) =>
         _delegate != null ? new Variant(GodotObject.InvokeWith(_delegate.Method, _delegate.Target, args)) : Target.Call(Method, args);
+
+    public void CallDeferred(params Variant[] args)
+    {
+        var callable = this;
+        SceneTree.Deferred.Enqueue(() => callable.Call(args));
+    }
 }
 
 public class GodotObject : IDisposable

@@ -40,7 +40,7 @@ public class PackedScene : Resource
 public static class ResourceLoader
 {
     public enum CacheMode { Reuse = 1 }
-    public enum ThreadLoadStatus { InvalidResource = 0, Loaded = 3 }
+    public enum ThreadLoadStatus { InvalidResource = 0, InProgress = 1, Loaded = 3 }
 
     private static readonly Dictionary<string, Resource> Registered = new();
     private static readonly HashSet<string> Requested = new();

@@ -172,6 +172,12 @@ public sealed class AlleyTests : IDisposable
         Assert.Contains("pinsetter LowerRackState", setOnly);
         Assert.Contains("roll light 2", setOnly);
         Assert.Contains("pinsetter IdleState, standing 10", Run("wait 8", "dump"));
+
+        // With no pins container path on the set-pins state, the rack still goes down and up.
+        var pinSetter = _host.CurrentScene.GetNode<SterlingLanes>("SterlingLanes").ActivePinSetter;
+        pinSetter.GetNode<PinSetterSetPinsState>("StateMachine/SetPinsState").PinsContainerPath = null;
+        Assert.Contains("pinsetter IdleState", Run("key debug_pin_set_pins_only", "wait 8", "dump"));
+        Assert.Contains("pinsetter RaiseRackState", Run("key debug_pin_reset", "wait 5.2", "dump"));
     }
 
     [Fact]

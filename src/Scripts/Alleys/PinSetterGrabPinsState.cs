@@ -21,7 +21,7 @@ public partial class PinSetterGrabPinsState : PinSetterState
         var setPins = StateMachine?.GetNodeOrNull<PinSetterSetPinsState>("SetPinsState");
         // Without a pins container path the grab is skipped and the rack still rises, so the cycle
         // keeps moving.
-        if (setPins == null || setPins.PinsContainerPath.IsEmpty)
+        if (setPins == null || setPins.PinsContainerPath == null || setPins.PinsContainerPath.IsEmpty)
         {
             StateMachine?.ChangeState("RaiseRackState");
             return;

@@ -62,7 +62,7 @@ public partial class PinSetterLowerRackAndReleaseState : PinSetterState
         var setPins = StateMachine?.GetNodeOrNull<PinSetterSetPinsState>("SetPinsState");
         // If the rack or container cannot be found the pins stay in the rack, but the rack still
         // rises.
-        if (rackNode == null || setPins == null || setPins.PinsContainerPath.IsEmpty)
+        if (rackNode == null || setPins == null || setPins.PinsContainerPath == null || setPins.PinsContainerPath.IsEmpty)
         {
             return;
         }

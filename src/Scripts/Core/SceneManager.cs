@@ -34,9 +34,9 @@ public partial class SceneManager : Node
 
         if (_startupScene != null && _current == null)
         {
-            // Not awaited, so _Ready returns at once. There is no fade-out because nothing is on
-            // screen yet to fade from.
-            ChangeScene(_startupScene, fadeOut: false, fadeIn: _fadeEnabled);
+            // Deferred, since the root is still setting up its children while _Ready runs and takes
+            // no new child. There is no fade-out because nothing is on screen yet to fade from.
+            Callable.From(() => { ChangeScene(_startupScene, fadeOut: false, fadeIn: _fadeEnabled); }).CallDeferred();
         }
 
         base._Ready();
