@@ -271,9 +271,9 @@ public sealed class LaneRenderer : IDisposable
     /// Paints far-to-near (painter's order) by sorting pins on descending world Y, so nearer pins
     /// cover farther ones. The ball is slotted in just before the first pin whose Y is at or below
     /// the ball's Y, which puts it in front of every pin farther down the lane and behind every
-    /// nearer one. Slot 0 of the list, which holds no pin, is skipped, and only pins still standing, still
-    /// falling (FallT below 1), still moving (speed of at least 0.05) or not yet within 0.05 of the
-    /// pit are drawn. Pins that have settled in the pit drop out of the list.
+    /// nearer one. Slot 0 of the list, which holds no pin, is skipped, and only pins still standing,
+    /// still falling (FallT below 1), still moving (speed of at least 0.05) or not yet within 0.05 of
+    /// the pit are drawn. Pins that have settled in the pit drop out of the list.
     /// </summary>
     private void DrawPinsAndBall(SKCanvas canvas, BowlingEngine engine)
     {
