@@ -136,9 +136,9 @@ public sealed class BowlingEngine
         if (Phase != MatchPhase.Dragging) return;
 
         var release = EstimateReleaseVelocity();
-        // The sideways release component becomes the lane-forward input; 0.108585 is always above
-        // 0.04, so the divisor is fixed.
-        float laneFwd = release.X / MathF.Max(0.04f, 0.108585f) * 0.55f;
+        // The sideways release component becomes the lane-forward input; the ball radius is always
+        // above 0.04, so the divisor is fixed.
+        float laneFwd = release.X / MathF.Max(0.04f, LaneSpec.BallRadius) * 0.55f;
 
         // Letting go in the air is not a delivery: the ball goes back to the return and no roll is
         // recorded.
@@ -501,7 +501,7 @@ public sealed class BowlingEngine
         // Smoothstep easing: zero speed at both ends, for example t = 0.5 gives 0.5.
         float ease = t * t * (3f - 2f * t);
 
-        Vec2 backEnd = new(LaneSpec.LaneHalf + 0.23495f + 0.12f, LaneSpec.HeadPinY * 0.45f);
+        Vec2 backEnd = new(LaneSpec.LaneHalf + LaneSpec.GutterWidth + 0.12f, LaneSpec.HeadPinY * 0.45f);
         Vec2 returnDrum = LaneSpec.BallReturnPos;
 
         Vec2 p;

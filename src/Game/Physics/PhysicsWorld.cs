@@ -486,14 +486,13 @@ public sealed class PhysicsWorld
             if (pin.Pos.X - pin.Radius < minX)
             {
                 pin.Pos = new Vec2(minX + pin.Radius, pin.Pos.Y);
-                // Bounces off the wall at 58% of the sideways speed, the same value as
-                // KickbackRestitution.
-                if (pin.Vel.X < 0) pin.Vel = new Vec2(-pin.Vel.X * 0.58f, pin.Vel.Y);
+                // Bounces off the wall at 58% of the sideways speed.
+                if (pin.Vel.X < 0) pin.Vel = new Vec2(-pin.Vel.X * KickbackRestitution, pin.Vel.Y);
             }
             else if (pin.Pos.X + pin.Radius > maxX)
             {
                 pin.Pos = new Vec2(maxX - pin.Radius, pin.Pos.Y);
-                if (pin.Vel.X > 0) pin.Vel = new Vec2(-pin.Vel.X * 0.58f, pin.Vel.Y);
+                if (pin.Vel.X > 0) pin.Vel = new Vec2(-pin.Vel.X * KickbackRestitution, pin.Vel.Y);
             }
         }
     }
@@ -576,7 +575,7 @@ public sealed class PhysicsWorld
         float gutter = MathF.Max(0f, nx - 0.78f) / 0.22f;
         // Blends oiled (0.028) and dry (0.1) friction; e.g. at the foul line in the center the
         // result is 0.028.
-        return 0.028f * oily + 0.1f * (1f - oily) + gutter * 0.072f * 0.65f;
+        return SlidingMuOil * oily + SlidingMuDry * (1f - oily) + gutter * 0.072f * 0.65f;
     }
 
     private static void ApplyFriction(ref Vec2 vel, float mu, float dt)

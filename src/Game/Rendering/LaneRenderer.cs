@@ -131,9 +131,9 @@ public sealed class LaneRenderer : IDisposable
         // Hardwood lane
         using var lane = new SKPath();
         lane.MoveTo(gr0); lane.LineTo(gr1); lane.LineTo(fr1); lane.LineTo(fr0); lane.Close();
-        // Darkens the wood slightly with distance. At yNear 0 the shade is 18, and at yNear 18.288
+        // Darkens the wood slightly with distance. At yNear 0 the shade is 18, and at the head pin
         // it reaches 28. The byte cast would wrap if yNear were far past the pit.
-        byte shade = (byte)(18 + 10 * (yNear / 18.288f));
+        byte shade = (byte)(18 + 10 * (yNear / LaneSpec.FoulToHeadPin));
         var wood = new SKColor((byte)(201 - shade / 3), (byte)(163 - shade / 4), (byte)(106 - shade / 5));
         _fill.Color = wood;
         canvas.DrawPath(lane, _fill);
@@ -145,10 +145,9 @@ public sealed class LaneRenderer : IDisposable
         for (int i = 1; i < boards; i++)
         {
             float t = (float)i / boards;
-            // Spreads 38 interior board lines evenly across a 1.0541-wide span starting at the
-            // left lane edge. Boards 0 and 39 fall on the lane edges and are skipped by the loop
-            // bounds.
-            float x = -LaneSpec.LaneHalf + 1.0541f * t;
+            // Spreads 38 interior board lines evenly across the lane width starting at the left
+            // lane edge. Boards 0 and 39 fall on the lane edges and are skipped by the loop bounds.
+            float x = -LaneSpec.LaneHalf + LaneSpec.LaneWidth * t;
             var p0 = Camera.WorldToScreen(x, yNear);
             var p1 = Camera.WorldToScreen(x, yFar);
             canvas.DrawLine(p0, p1, _stroke);
@@ -166,7 +165,7 @@ public sealed class LaneRenderer : IDisposable
             {
                 // Arrows and dots sit every 5.5 board widths from center. For example, bi = 3
                 // gives 3 × 0.02703 × 5.5 ≈ 0.446.
-                float lx = bi * (1.0541f / 39f) * 5.5f;
+                float lx = bi * (LaneSpec.LaneWidth / 39f) * 5.5f;
                 var sp = Camera.WorldToScreen(lx, yw);
                 float r = Camera.RadiusPx(0.040f, yw);
                 using var path = new SKPath();
@@ -186,7 +185,7 @@ public sealed class LaneRenderer : IDisposable
             if (yw < LaneSpec.ApproachMinY) continue;
             foreach (int bi in boardIdx)
             {
-                float lx = bi * (1.0541f / 39f) * 5.5f;
+                float lx = bi * (LaneSpec.LaneWidth / 39f) * 5.5f;
                 var sp = Camera.WorldToScreen(lx, yw);
                 _fill.Color = new SKColor(90, 56, 28, 200);
                 canvas.DrawCircle(sp, Camera.RadiusPx(0.012f, yw), _fill);
@@ -198,7 +197,7 @@ public sealed class LaneRenderer : IDisposable
     {
         // Subtle oil sheen along the front of the lane
         var a = Camera.WorldToScreen(-LaneSpec.LaneHalf, 0.3f);
-        var b = Camera.WorldToScreen(LaneSpec.LaneHalf, 12.192f);
+        var b = Camera.WorldToScreen(LaneSpec.LaneHalf, LaneSpec.OilPatternLength);
         using var sheenShader = SKShader.CreateLinearGradient(
             new SKPoint(a.X, a.Y), new SKPoint(b.X, b.Y),
             new SKColor[] { new(255, 244, 208, 28), new(255, 244, 208, 0) },
@@ -302,7 +301,7 @@ public sealed class LaneRenderer : IDisposable
     private void DrawPin(SKCanvas canvas, PinState pin)
     {
         var origin = Camera.WorldToScreen(pin.Pos);
-        float scale = Camera.RadiusPx(0.060528196f, pin.Pos.Y);
+        float scale = Camera.RadiusPx(LaneSpec.PinRadius, pin.Pos.Y);
         bool fallen = pin.Fallen || !pin.Standing;
 
         using var path = BuildPinPath(pin, origin, scale, fallen);

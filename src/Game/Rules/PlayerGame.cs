@@ -17,7 +17,7 @@ public sealed class PlayerGame
         // Blank or whitespace names fall back to "Player"; others are trimmed.
         Name = string.IsNullOrWhiteSpace(name) ? "Player" : name.Trim();
         // Ball weight is held between 6 and 16 lbs.
-        BallWeightLbs = System.Math.Clamp(ballWeightLbs, 6, 16);
+        BallWeightLbs = System.Math.Clamp(ballWeightLbs, LaneSpec.MinBallLb, LaneSpec.MaxBallLb);
         ColorIndex = colorIndex;
 
         Frames = new FrameRecord[10];
