@@ -404,8 +404,7 @@ public sealed class BowlingEngine
 
         if (CurrentPlayer.IsComplete && Players.All(p => p.IsComplete))
         {
-            int? t = CurrentPlayer.Score;
-            if (t == 300) return CelebrationKind.Perfect;
+            if (CurrentPlayer.Score == 300) return CelebrationKind.Perfect;
         }
 
         int streak = BowlingScorer.ConsecutiveStrikesEndingNow(CurrentPlayer);
@@ -504,17 +503,14 @@ public sealed class BowlingEngine
         Vec2 backEnd = new(LaneSpec.LaneHalf + LaneSpec.GutterWidth + 0.12f, LaneSpec.HeadPinY * 0.45f);
         Vec2 returnDrum = LaneSpec.BallReturnPos;
 
-        Vec2 p;
         float curveT;
         // The first 55% of the eased time runs to the back end and the rest runs to the return
         // drum, each with its own smoothstep.
         if (ease < 0.55f)
         {
             curveT = ease / 0.55f;
-            p = ReturnFrom;
-            Vec2 q = backEnd;
             float c = curveT * curveT * (3f - 2f * curveT);
-            World.Ball.Pos = Vec2.Lerp(p, q, c);
+            World.Ball.Pos = Vec2.Lerp(ReturnFrom, backEnd, c);
         }
         else
         {

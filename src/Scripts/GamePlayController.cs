@@ -266,7 +266,6 @@ public partial class GamePlayController : Node
 	private bool ProjectScreenToLanePlane(Vector2 screenPos, float planeY, out Vector3 worldPoint)
 	{
 		worldPoint = Vector3.Zero;
-		Viewport? vp = GetViewport();
 		Godot.Camera3D cam = _camera!;
 		Vector3 rayOrigin = cam.ProjectRayOrigin(screenPos);
 		Vector3 rayNormal = cam.ProjectRayNormal(screenPos);

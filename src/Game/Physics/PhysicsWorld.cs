@@ -404,8 +404,7 @@ public sealed class PhysicsWorld
             // Bodies already separating get no impulse, only the position correction above.
             if (rel > 0f) continue;
 
-            float e = BallPinRestitution;
-            float j = -(1f + e) * rel / invSum;
+            float j = -(1f + BallPinRestitution) * rel / invSum;
             var imp = n * j;
             Ball.Vel -= imp * invT;
             pin.Vel += imp * invP;

@@ -337,7 +337,7 @@ public sealed class LaneRenderer : IDisposable
         var path = new SKPath();
         for (int i = 0; i < outline.Length; i++)
         {
-            var sp = PinToScreen(pin, origin, scale, fallen, outline[i].Item1, outline[i].Item2);
+            var sp = PinToScreen(pin, origin, scale, fallen, outline[i].X, outline[i].Height);
             if (i == 0) path.MoveTo(sp);
             else path.LineTo(sp);
         }
@@ -369,12 +369,11 @@ public sealed class LaneRenderer : IDisposable
             return new SKPoint(origin.X + lx * scale, origin.Y - ly * scale);
 
         // Rotate around the belly by the lean angle.
-        float dx = lx;
         float uy = ly - PinShape.BellyHeight;
         float ang = pin.LeanAngle + pin.Spin * 0.22f;
         float cs = MathF.Cos(ang), sn = MathF.Sin(ang);
-        float rx = dx * cs - uy * sn;
-        float ry = dx * sn + uy * cs;
+        float rx = lx * cs - uy * sn;
+        float ry = lx * sn + uy * cs;
         // Foreshorten vertically
         return new SKPoint(origin.X + rx * scale, origin.Y - ry * scale * 0.82f);
     }

@@ -16,8 +16,7 @@ public abstract partial class PinSetterState : GState
     /// </summary>
     protected AnimationPlayer GetAnimationPlayer()
     {
-        PinSetter pinSetter = PinSetter;
-        return pinSetter?.GetNodeOrNull<AnimationPlayer>("AnimationPlayer");
+        return PinSetter?.GetNodeOrNull<AnimationPlayer>("AnimationPlayer");
     }
     public override void EnterState()
     {

@@ -180,7 +180,7 @@ public partial class SceneManager : Node
         var tween = CreateTween();
         // The "color:a" subproperty path tweens only the alpha channel, so the rect's RGB stays as
         // authored.
-        tween.TweenProperty(_fadeRect, "color:a", 1.0, (double)_fadeDuration);
+        tween.TweenProperty(_fadeRect, "color:a", 1.0, _fadeDuration);
         await ToSignal(tween, Tween.SignalName.Finished);
     }
 
@@ -191,7 +191,7 @@ public partial class SceneManager : Node
         SetFadeAlpha(1f);
 
         var tween = CreateTween();
-        tween.TweenProperty(_fadeRect, "color:a", 0.0, (double)_fadeDuration);
+        tween.TweenProperty(_fadeRect, "color:a", 0.0, _fadeDuration);
         await ToSignal(tween, Tween.SignalName.Finished);
     }
 
