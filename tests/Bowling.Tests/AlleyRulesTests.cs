@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Bowling.Tests;
 
-/// <summary>The rules the alley game's jobs rest on: the score card and the session set-up.</summary>
+/// <summary>The rules the alley game rests on: the score card and the session set-up.</summary>
 public sealed class AlleyRulesTests
 {
     private static ScoreCard Card(params (int Frame, int Roll, int Pins)[] rolls)

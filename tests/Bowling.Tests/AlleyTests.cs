@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Bowling.Tests;
 
-/// <summary>The 3D alley game as a user drives it through hosts/Alley3D (jobs 6–12).</summary>
+/// <summary>The 3D alley game as a user drives it through hosts/Alley3D.</summary>
 public sealed class AlleyTests : IDisposable
 {
     private readonly string _userDir = Directory.CreateTempSubdirectory("alley").FullName;

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Bowling.Tests;
 
-/// <summary>The lane app as a user drives it through hosts/LaneApp (jobs 1–5).</summary>
+/// <summary>The lane app as a user drives it through hosts/LaneApp.</summary>
 public sealed class LaneAppTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("lane").FullName;

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Bowling.Tests;
 
-/// <summary>The rules the lane app's jobs rest on: scoring, marks, splits, fouls and gutters, settings.</summary>
+/// <summary>The rules the lane app rests on: scoring, marks, splits, fouls and gutters, settings.</summary>
 public sealed class LaneRulesTests
 {
     /// <summary>A game from its balls; "F" is a foul, "G" a gutter, otherwise pins knocked down.</summary>
